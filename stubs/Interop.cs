@@ -20,7 +20,7 @@ namespace PWID
 
     public enum PACTwareEnumProjectNodeTyp { PACTwareEnumProjectNodeTyp_DTM, PACTwareEnumProjectNodeTyp_Channel }
 
-    public enum PACTwareEnumUserinterfaceType { }
+    public enum PACTwareEnumUserinterfaceType { PACTwareEnumUserinterfaceType_Parameter, PACTwareEnumUserinterfaceType_Diagnosis }
 
     public interface IPACTwareDescriptor
     {
