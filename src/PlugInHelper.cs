@@ -440,8 +440,8 @@ namespace Pactware.PlugInHelper
 
                 if ( list.Count > 0 ) {
                     System.Collections.ArrayList sortKeys = new System.Collections.ArrayList( list.Keys );
-                    // The keys are zero-padded to 4 digits so that string order matches number
-                    // order while they stay at most 4 digits long. For example, "0001" < "0201".
+                    // A child's key begins with its parent's key, so it sorts after it. The root's
+                    // key is zero-padded to 4 digits, so "0001" sorts before all others.
                     sortKeys.Sort();
                     IPACTwareProjectNode[] nodeList = new IPACTwareProjectNode[sortKeys.Count];
                     // The keys are read backwards, so the largest key comes first and the root,
@@ -458,13 +458,12 @@ namespace Pactware.PlugInHelper
 
 
         /// <summary>
-        /// A device node stores itself under its level key, and its children inherit the same
-        /// level. A channel's i-th child gets (level+1)*100+i. For example, root 1 leads to channel
-        /// children 201 and 202, and below device 201 a channel's first child gets 20201. Two
-        /// devices with the same key make Hashtable.Add throw ArgumentException.
+        /// A device node stores itself under its level key, and its i-th channel gets level*100+i.
+        /// A channel's i-th child gets (level+1)*100+i. For example, root 1 leads to channels 101
+        /// and 102, whose first children get 10201 and 10301.
         /// </summary>
         private static void
-        GetChildNodesLowestFirst( IPACTwareProjectNode node, System.Collections.Hashtable nodeList, int level )
+        GetChildNodesLowestFirst( IPACTwareProjectNode node, System.Collections.Hashtable nodeList, long level )
         {
             if ( node.Typ == PACTwareEnumProjectNodeTyp.PACTwareEnumProjectNodeTyp_Channel ) {
                 for ( int i = 1; i <= node.Childs.Count; i++ ) {
@@ -486,7 +485,7 @@ namespace Pactware.PlugInHelper
                 for ( int i = 1; i <= childNodes.Count; i++ ) {
                     IPACTwareProjectNode childNode = childNodes.Item( i );
                     if ( childNode != null ) {
-                        GetChildNodesLowestFirst( childNode, nodeList, level );
+                        GetChildNodesLowestFirst( childNode, nodeList, level * 100 + i );
                     }
                 }
             }

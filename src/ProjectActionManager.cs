@@ -242,10 +242,9 @@ namespace Pactware.PlugInHelper
             mProjectActionSucceeded = false;
             mActionNode = node;
             mIsErrorOnConnectNode = false;
+            mAREvent.Reset();
 
             if ( node.Typ == PACTwareEnumProjectNodeTyp.PACTwareEnumProjectNodeTyp_DTM ) {
-                // The AutoResetEvent is not reset here, so a Set left over from an earlier action
-                // can end the wait at once.
                 if ( node.OnlineState == PACTwareEnumNodeOnlineState.PACTwareEnumNodeOnlineState_Offline ) { // chek if it is in state offline
                     if ( doWaitForEvent ) {
                         mActionNode.AddEventSink( this );
@@ -288,6 +287,7 @@ namespace Pactware.PlugInHelper
         {
             mCurrentProjectAction = ProjectAction.DisconnectNode;
             mProjectActionSucceeded = false;
+            mAREvent.Reset();
             mActionNode = node;
             if ( node.Typ == PACTwareEnumProjectNodeTyp.PACTwareEnumProjectNodeTyp_DTM ) {
                 if ( node.OnlineState == PACTwareEnumNodeOnlineState.PACTwareEnumNodeOnlineState_Online ||
@@ -329,6 +329,7 @@ namespace Pactware.PlugInHelper
         public bool DownloadNodeSynchronously( IPACTwareProjectNode projectNode )
         {
             mProjectActionSucceeded = false;
+            mAREvent.Reset();
             if ( this.DownloadNode( projectNode ) ) {
                 mAREvent.WaitOne();
                 return mProjectActionSucceeded;
@@ -351,6 +352,7 @@ namespace Pactware.PlugInHelper
         public bool UploadNodeSynchronously( IPACTwareProjectNode projectNode )
         {
             mProjectActionSucceeded = false;
+            mAREvent.Reset();
             if ( this.UploadNode( projectNode ) ) {
                 mAREvent.WaitOne();
                 return mProjectActionSucceeded;
@@ -378,7 +380,7 @@ namespace Pactware.PlugInHelper
 
         /// <summary>
         /// Unregisters all sinks: the project sink from the constructor, the node sink of the last
-        /// action node, and the error-handler sink.
+        /// action node, and the error-handler sink. Then closes the wait handle.
         /// </summary>
         void IDisposable.Dispose()
         {
@@ -389,6 +391,7 @@ namespace Pactware.PlugInHelper
                 mActionNode.RemoveEventSink( this );
             }
             this.UnregisterPactwareErrorEvents();
+            mAREvent.Close();
         }
 
         #endregion

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using Frame;
 using Pactware.PlugInHelper;
@@ -145,6 +146,10 @@ namespace Tests
             Assert.Equal( 0, mProject.Collection.Count );
             Assert.Equal( Offline, sensor.OnlineState );
             Assert.Equal( Offline, gateway.OnlineState );
+
+            Add( gateway = Add( null, "Gateway" ), "Sensor" );
+            Add( gateway.Childs.Item( 2 ), "Sensor" );
+            Assert.True( PlugInHelper.ClearProject( mKernel, mProject, out closeProjectExecuted ) );
         }
 
         [Fact]
@@ -178,6 +183,13 @@ namespace Tests
             using ( ProjectActionManager manager = new ProjectActionManager( mKernel ) ) {
                 Assert.True( manager.DownloadNodeSynchronously( gateway ) );
                 Assert.True( manager.UploadNodeSynchronously( gateway ) );
+
+                manager.DownloadNode( gateway );
+                Thread.Sleep( 200 );
+                Assert.True( manager.DisconnectNode( gateway, true ) );
+                manager.UploadNode( gateway );
+                Thread.Sleep( 200 );
+                Assert.True( manager.ConnectNode( Add( null, "Sensor" ), true, null ) );
             }
         }
 
