@@ -181,8 +181,8 @@ namespace Pactware.PlugInHelper
         private void Check( string id, bool success )
         {
             if ( mActionNode != null ) {
-                string actionNode = ((IPACTwareDescriptor)mActionNode).id;
-                if ( id.Equals( actionNode ) && ( success == true ) ) {
+                string actionNodeId = ((IPACTwareDescriptor)mActionNode).id;
+                if ( id.Equals( actionNodeId ) && ( success == true ) ) {
                     mProjectActionSucceeded = true;
                 }
             }
